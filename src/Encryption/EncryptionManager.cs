@@ -130,14 +130,14 @@ namespace Google.Play.Games.Encryption
             return false;
         }
         
-        public byte[] Encrypt(byte[] b)
+        public byte[] Encrypt(byte[] bytes)
         {
-            var output = new byte[_boringSslInterop.GetMaxEncryptedLength(b.Length)];
+            var output = new byte[_boringSslInterop.GetMaxEncryptedLength(bytes.Length)];
             // output.Length should be a multiple of 8 bytes, which may not match actual bytes in input
             // this should not matter, as we are using the "actual" length we get from the out-param
             // so the caller won't see any extra bytes
-            var actualChars = 0;
-            var result = _boringSslInterop.EncryptString(b, b.Length, _encryptionKey, _encryptionKey.Length, output, output.Length, ref actualChars);
+            var actualLength = 0;
+            var result = _boringSslInterop.EncryptString(bytes, bytes.Length, _encryptionKey, _encryptionKey.Length, output, output.Length, ref actualLength);
 
             if (!result)
             {
@@ -146,19 +146,19 @@ namespace Google.Play.Games.Encryption
                 throw new CryptographicException("Error encrypting string: " + Encoding.UTF8.GetString(buffer));
             }
 
-            var actualOutput = new byte[actualChars];
-            Array.Copy(output, actualOutput, actualChars);
+            var actualOutput = new byte[actualLength];
+            Array.Copy(output, actualOutput, actualLength);
             return actualOutput;
         }
         
-        public byte[] Decrypt(byte[] b)
+        public byte[] Decrypt(byte[] encryptedBytes)
         {
-            var output = new byte[_boringSslInterop.GetMaxDecryptedLength(b.Length)];
+            var output = new byte[_boringSslInterop.GetMaxDecryptedLength(encryptedBytes.Length)];
             // output.Length should be a multiple of 8 bytes, which may not match actual bytes in input
             // this should not matter, as we are using the "actual" length we get from the out-param
             // so the caller won't see any extra bytes
-            var actualChars = 0;
-            var result = _boringSslInterop.DecryptString(b, b.Length, _encryptionKey, _encryptionKey.Length, output, output.Length, ref actualChars);
+            var actualLength = 0;
+            var result = _boringSslInterop.DecryptString(encryptedBytes, encryptedBytes.Length, _encryptionKey, _encryptionKey.Length, output, output.Length, ref actualLength);
 
             if (!result)
             {
@@ -167,8 +167,8 @@ namespace Google.Play.Games.Encryption
                 throw new CryptographicException("Error decrypting string: " + Encoding.UTF8.GetString(buffer));
             }
 
-            var actualOutput = new byte[actualChars];
-            Array.Copy(output, actualOutput, actualChars);
+            var actualOutput = new byte[actualLength];
+            Array.Copy(output, actualOutput, actualLength);
             return actualOutput;
         }
     }
