@@ -57,9 +57,7 @@ namespace Google.Play.Games.Encryption
             }
 
             var data = File.ReadAllBytes(encryptionKeyPath);
-            var unprotectedData = UnprotectLocked(data);
-			
-            _encryptionKey = unprotectedData;
+            _encryptionKey = UnprotectLocked(data);
             
             keyBytes = (byte[]) _encryptionKey.Clone();
             return true;
